@@ -39,3 +39,13 @@ public static class TalneTorPolicies
     /// </summary>
     public const string Admin = "talnetor:admin";
 }
+
+/// <summary>
+/// Date spans offered by the period selectors.
+/// </summary>
+public static class Constants
+{
+    public static readonly int[] SupportedDateSpanDays = { 7, 14, 30, 60, 90 };
+
+    public static string GetRelativeDateFormat(int days) => $"last_{days}_days";
+}
