@@ -1,7 +1,7 @@
 /*
- * Runs in the CMS initialization sequence and holds a lazily resolved visitor group statistics
- * logger registry and a logger, but its initialize, preload and uninitialize methods have empty
- * bodies.
+ * Runs in the CMS initialization sequence: registers an AudienceTracker with the lazily resolved
+ * visitor group statistics logger registry, so matched visitor groups reach the tracking script,
+ * and takes it off again when the site stops.
  */
 using EPiServer.Framework;
 using EPiServer.ServiceLocation;
@@ -24,8 +24,12 @@ public class AudienceTrackingInitialization : IInitializableModule
 
     private static readonly ILogger _logger = LogManager.GetLogger(typeof(AudienceTrackingInitialization));
 
+    private readonly AudienceTracker _audienceTracker = new();
+
     public void Initialize(InitializationEngine context)
     {
+        _visitorGroupsStatisticsLoggerRegistry.Service.Register(_audienceTracker);
+        _logger.Information("TalneTor audience tracking registered");
     }
 
     public void Preload(string[] parameters)
@@ -34,5 +38,6 @@ public class AudienceTrackingInitialization : IInitializableModule
 
     public void Uninitialize(InitializationEngine context)
     {
+        _visitorGroupsStatisticsLoggerRegistry.Service.Unregister(_audienceTracker);
     }
 }
