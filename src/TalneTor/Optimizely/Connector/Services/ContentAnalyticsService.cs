@@ -770,7 +770,7 @@ public class ContentAnalyticsService : IContentAnalyticsService
                         continue;
 
                     var visitors = row.Metrics.ReadInt("visitors");
-                    var totalEvents = row.Metrics.ReadInt("events_count");
+                    var totalEvents = row.Metrics.ReadInt("unique_custom_events");
 
                     viewModel.Audiences.Add(new AudienceData
                     {
