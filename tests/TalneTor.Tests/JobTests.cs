@@ -1,5 +1,8 @@
 using Xunit;
 using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
@@ -32,6 +35,14 @@ public class JobTests : IDisposable
     {
         await site.GetAsync("/login");
         return await site.GetStringAsync("/EPiServer/TalneTor/" + path);
+    }
+
+    private static async Task<HttpResponseMessage> Send(HttpClient site, HttpMethod method, string path, object? body = null)
+    {
+        var page = await Admin(site, "Dashboard/Settings");
+        var request = new HttpRequestMessage(method, "/EPiServer/TalneTor/" + path) { Content = body == null ? null : JsonContent.Create(body) };
+        request.Headers.Add("RequestVerificationToken", Regex.Match(page, @"__RequestVerificationToken"" type=""hidden"" value=""([^""]+)""").Groups[1].Value);
+        return await site.SendAsync(request);
     }
 
     [Fact]
@@ -81,6 +92,52 @@ public class JobTests : IDisposable
     {
         var dashboard = await Admin(Site(("TalneTor:BaseUrl", "")), "Dashboard");
         Assert.Contains("TalneTor is not configured", dashboard);
+    }
+
+    [Fact]
+    public async Task SettingsSaveListAndDeleteSiteMapping()
+    {
+        var site = Site();
+        Assert.Contains("Campaign Site", await Admin(site, "Dashboard/GetPiwikApps"));
+        var siteId = JsonDocument.Parse(await Admin(site, "Dashboard/GetSitesWithMappings")).RootElement[0].GetProperty("siteId").GetString();
+
+        var missingApp = await Send(site, HttpMethod.Post, "Dashboard/SaveMapping", new { siteId, siteName = "Example Site" });
+        Assert.Equal(HttpStatusCode.BadRequest, missingApp.StatusCode);
+        (await Send(site, HttpMethod.Post, "Dashboard/SaveMapping", new { siteId, siteName = "Example Site", piwikWebsiteId = "campaign" })).EnsureSuccessStatusCode();
+        Assert.Contains("\"piwikWebsiteId\":\"campaign\"", await Admin(site, "Dashboard/GetSitesWithMappings"));
+        (await Send(site, HttpMethod.Delete, "Dashboard/DeleteMapping?siteId=" + siteId)).EnsureSuccessStatusCode();
+        Assert.DoesNotContain("campaign", await Admin(site, "Dashboard/GetSitesWithMappings"));
+    }
+
+    [Fact]
+    public async Task UserDateSpanIsKeptAndOnlySupportedSpansAreAccepted()
+    {
+        var site = Site();
+        Assert.Equal(HttpStatusCode.BadRequest, (await Send(site, HttpMethod.Post, "Dashboard/UpdateDateSpan", new { dateSpanDays = 5 })).StatusCode);
+        (await Send(site, HttpMethod.Post, "Dashboard/UpdateDateSpan", new { dateSpanDays = 7 })).EnsureSuccessStatusCode();
+        Assert.Matches(@"value=""7"" selected", await Admin(site, "Analytics/Visitors"));
+    }
+
+    [Fact]
+    public async Task LiveMapShowsPageTreeAndActiveUsers()
+    {
+        await Hit("");
+        var site = Site();
+        Assert.Contains("\"title\":\"Home\"", await Admin(site, "LiveMap/GetPages"));
+        Assert.Contains("\"title\":\"About\"", await Admin(site, "LiveMap/GetPageChildren?contentId=1"));
+        var users = await Send(site, HttpMethod.Post, "LiveMap/GetActiveUsers", new[] { new { contentId = 2, url = "/about/" } });
+        Assert.Contains("\"totalActiveUsers\":1", await users.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task WidgetShowsContentAnalyticsAndItsPageGoalReachesThePage()
+    {
+        await Hit("");
+        var site = Site();
+        Assert.Matches(@"<td>1</td>", await Admin(site, "ContentAnalyticsWidget?id=2"));
+        Assert.Contains("Newsletter signup", await Admin(site, "ContentAnalyticsWidget/GetGoals"));
+        (await Send(site, HttpMethod.Post, "ContentAnalyticsWidget/SavePageGoal", new { contentId = 2, goalId = "signup", goalName = "Newsletter signup" })).EnsureSuccessStatusCode();
+        Assert.Contains("_ppas.push(['trackGoal', 'signup']);", await site.GetStringAsync("/about/"));
     }
 
     public void Dispose() => _server.Dispose();
