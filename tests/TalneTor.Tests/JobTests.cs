@@ -31,11 +31,14 @@ public class JobTests : IDisposable
         response.EnsureSuccessStatusCode();
     }
 
-    private static async Task<string> Admin(HttpClient site, string path)
+    private async Task<HttpClient> SignedIn(params (string Key, string Value)[] settings)
     {
+        var site = Site(settings);
         await site.GetAsync("/login");
-        return await site.GetStringAsync("/EPiServer/TalneTor/" + path);
+        return site;
     }
+
+    private static Task<string> Admin(HttpClient site, string path) => site.GetStringAsync("/EPiServer/TalneTor/" + path);
 
     private static async Task<HttpResponseMessage> Send(HttpClient site, HttpMethod method, string path, object? body = null)
     {
@@ -78,7 +81,7 @@ public class JobTests : IDisposable
     {
         await Hit("");
         await Hit("e_c=Visitor%20Groups&e_a=Newsletter%20readers&dimension1=Newsletter%20readers");
-        var site = Site();
+        var site = await SignedIn();
 
         var dashboard = await Admin(site, "Dashboard");
         Assert.Matches(@"Total visitors</h3>\s*<p class=""value"">1</p>", dashboard);
@@ -90,14 +93,14 @@ public class JobTests : IDisposable
     [Fact]
     public async Task DashboardSaysNotConfiguredWithoutBaseUrl()
     {
-        var dashboard = await Admin(Site(("TalneTor:BaseUrl", "")), "Dashboard");
+        var dashboard = await Admin(await SignedIn(("TalneTor:BaseUrl", "")), "Dashboard");
         Assert.Contains("TalneTor is not configured", dashboard);
     }
 
     [Fact]
     public async Task SettingsSaveListAndDeleteSiteMapping()
     {
-        var site = Site();
+        var site = await SignedIn();
         Assert.Contains("Campaign Site", await Admin(site, "Dashboard/GetPiwikApps"));
         var siteId = JsonDocument.Parse(await Admin(site, "Dashboard/GetSitesWithMappings")).RootElement[0].GetProperty("siteId").GetString();
 
@@ -112,7 +115,7 @@ public class JobTests : IDisposable
     [Fact]
     public async Task UserDateSpanIsKeptAndOnlySupportedSpansAreAccepted()
     {
-        var site = Site();
+        var site = await SignedIn();
         Assert.Equal(HttpStatusCode.BadRequest, (await Send(site, HttpMethod.Post, "Dashboard/UpdateDateSpan", new { dateSpanDays = 5 })).StatusCode);
         (await Send(site, HttpMethod.Post, "Dashboard/UpdateDateSpan", new { dateSpanDays = 7 })).EnsureSuccessStatusCode();
         Assert.Matches(@"value=""7"" selected", await Admin(site, "Analytics/Visitors"));
@@ -122,7 +125,7 @@ public class JobTests : IDisposable
     public async Task LiveMapShowsPageTreeAndActiveUsers()
     {
         await Hit("");
-        var site = Site();
+        var site = await SignedIn();
         Assert.Contains("\"title\":\"Home\"", await Admin(site, "LiveMap/GetPages"));
         Assert.Contains("\"title\":\"About\"", await Admin(site, "LiveMap/GetPageChildren?contentId=1"));
         var users = await Send(site, HttpMethod.Post, "LiveMap/GetActiveUsers", new[] { new { contentId = 2, url = "/about/" } });
@@ -133,8 +136,8 @@ public class JobTests : IDisposable
     public async Task WidgetShowsContentAnalyticsAndItsPageGoalReachesThePage()
     {
         await Hit("");
-        var site = Site();
-        Assert.Matches(@"<td>1</td>", await Admin(site, "ContentAnalyticsWidget?id=2"));
+        var site = await SignedIn();
+        Assert.Contains("<td>1</td>", await Admin(site, "ContentAnalyticsWidget?id=2"));
         Assert.Contains("Newsletter signup", await Admin(site, "ContentAnalyticsWidget/GetGoals"));
         (await Send(site, HttpMethod.Post, "ContentAnalyticsWidget/SavePageGoal", new { contentId = 2, goalId = "signup", goalName = "Newsletter signup" })).EnsureSuccessStatusCode();
         Assert.Contains("_ppas.push(['trackGoal', 'signup']);", await site.GetStringAsync("/about/"));
