@@ -1,6 +1,6 @@
 /*
- * Stand-in for the analytics server: serves the tracker (container_{id}.js), records its hits
- * (ppms.php) and answers the API that the client library calls (token, apps, goals, analytics
+ * Stand-in for the analytics server: serves the tracker (container_{id}.js and ppas.js), records
+ * its hits (ppms.php) and answers the API that the client library calls (token, apps, goals, analytics
  * queries, sessions, events, real-time events), computing every answer from the recorded hits.
  * Clients, apps and goals are read from appsettings.json.
  */
@@ -62,7 +62,7 @@ app.MapPost("/api/sessions", (JsonElement body, HitStore store) => new { session
 app.MapPost("/api/events", (JsonElement body, HitStore store) => new { events = store.Raw(body, sessions: false) });
 app.MapPost("/api/realtime-events", (JsonElement body, HitStore store) => new { events = store.Raw(body, sessions: false) });
 
-app.MapGet("/{file:regex(^container_[\\w-]+\\.js$)}", () =>
+app.MapGet("/{file:regex(^(container_[\\w-]+|ppas)\\.js$)}", () =>
     Results.File(Path.Combine(AppContext.BaseDirectory, "tracker.js"), "application/javascript"));
 
 app.MapGet("/ppms.php", (HttpRequest request, HitStore store) =>

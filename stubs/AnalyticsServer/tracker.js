@@ -1,6 +1,6 @@
 /*
- * Stand-in tracker served as container_{id}.js by the stand-in analytics server. It runs the
- * _ppas commands that the page pushed (settings first, then page views, events and goals) and
+ * Stand-in tracker served as container_{id}.js and ppas.js by the stand-in analytics server. It
+ * runs the _ppas commands that the page pushed (settings first, then page views, events and goals) and
  * every later push, and sends each tracked action as a hit to the tracker URL (ppms.php).
  */
 (function () {
