@@ -3,11 +3,13 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using TalneTor.Analytics.Server;
+using TalneTor.Optimizely.Connector.Services;
 
 namespace TalneTor.Tests;
 
@@ -17,12 +19,14 @@ public class JobTests : IDisposable
     private const string SiteId = "7f1c2a4e-0000-4000-8000-000000000001";
     private readonly WebApplicationFactory<HitStore> _server = new();
 
-    private HttpClient Site(params (string Key, string Value)[] settings) =>
-        new WebApplicationFactory<PageController>().WithWebHostBuilder(b =>
-        {
-            foreach (var (key, value) in settings) b.UseSetting(key, value);
-            b.ConfigureTestServices(s => s.AddHttpClient("TalneTor").ConfigurePrimaryHttpMessageHandler(() => _server.Server.CreateHandler()));
-        }).CreateClient();
+    private HttpClient Site(params (string Key, string Value)[] settings) => Site(b =>
+    {
+        foreach (var (key, value) in settings) b.UseSetting(key, value);
+        b.ConfigureTestServices(s => s.AddHttpClient("TalneTor").ConfigurePrimaryHttpMessageHandler(() => _server.Server.CreateHandler()));
+    });
+
+    private static HttpClient Site(Action<IWebHostBuilder> configure) =>
+        new WebApplicationFactory<PageController>().WithWebHostBuilder(configure).CreateClient();
 
     private async Task Hit(string query)
     {
@@ -61,10 +65,71 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public async Task EditModeAndInvalidContainerGetNoScript()
+    public async Task SnippetFollowsEditModeAndContainerId()
     {
         Assert.DoesNotContain("_ppas", await Site().GetStringAsync("/about/?epieditmode=true"));
         Assert.DoesNotContain("container_", await Site(("TalneTor:ContainerId", "bad'id")).GetStringAsync("/about/"));
+        Assert.Contains("g.src=u+'ppas.js'", await Site(("TalneTor:ContainerId", "")).GetStringAsync("/about/"));
+    }
+
+    /// <summary>Plays the site code that calls the tracking service before the page renders.</summary>
+    private sealed class SiteCode : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextMiddleware) =>
+            {
+                var tracking = context.RequestServices.GetRequiredService<ITalneTorTrackingService>();
+                tracking.TrackEvent("Video", "Play", "Intro", 3);
+                tracking.TrackEvent("Video", "Pause");
+                tracking.TrackGoal(7, 25);
+                tracking.TrackGoal("signup");
+                tracking.TrackGoal(" ");
+                tracking.SetCustomDimension(3, "Fixed");
+                tracking.SetCustomDimension(4, () => "Factory");
+                tracking.SetCustomDimension(5, (_, content) => content?.Name);
+                tracking.SetCustomVariable(1, "Plan", "Pro", "visit");
+                tracking.AddAudience("Members");
+                return nextMiddleware();
+            });
+            next(app);
+        };
+    }
+
+    [Fact]
+    public async Task TrackingCallsReachThePageScriptInOrder()
+    {
+        var html = await Site(b => b.ConfigureServices(s => s.AddTransient<IStartupFilter, SiteCode>())).GetStringAsync("/about/");
+
+        Assert.Contains(string.Join("\n",
+            "_ppas.push(['setCustomDimensionValue', 3, 'Fixed']);",
+            "_ppas.push(['setCustomDimensionValue', 4, 'Factory']);",
+            "_ppas.push(['setCustomDimensionValue', 5, 'About']);",
+            "_ppas.push(['setCustomDimensionValue', 2, 'StandardPage']);",
+            "_ppas.push(['setCustomVariable', 1, 'Plan', 'Pro', 'visit']);",
+            "_ppas.push(['trackEvent', 'Video', 'Play', 'Intro', 3]);",
+            "_ppas.push(['trackEvent', 'Video', 'Pause']);",
+            "_ppas.push(['trackGoal', 7, 25]);",
+            "_ppas.push(['trackGoal', 'signup']);",
+            "_ppas.push(['trackEvent', 'Visitor Groups', 'Members']);",
+            "_ppas.push(['setCustomDimensionValue', 1, 'Members']);",
+            "</script>"), html);
+    }
+
+    [Fact]
+    public async Task ContentDimensionOptionsDescribeThePageAndSignedInUser()
+    {
+        var site = await SignedIn(("TalneTor:ContentLanguageDimensionId", "3"), ("TalneTor:ContentPublishDateDimensionId", "4"),
+            ("TalneTor:ContentAuthorDimensionId", "5"), ("TalneTor:ContentSectionDimensionId", "6"),
+            ("TalneTor:ContentCategoryDimensionId", "7"), ("TalneTor:TrackLoggedInUserAsUserId", "true"));
+        var html = await site.GetStringAsync("/about/");
+
+        Assert.Contains("_ppas.push(['setCustomDimensionValue', 3, 'en']);", html);
+        Assert.Contains($"_ppas.push(['setCustomDimensionValue', 4, '{DateTime.Today:yyyy-MM-dd}']);", html);
+        Assert.Contains("_ppas.push(['setCustomDimensionValue', 5, 'admin']);", html);
+        Assert.Contains("_ppas.push(['setCustomDimensionValue', 6, 'About']);", html);
+        Assert.Contains("_ppas.push(['setCustomDimensionValue', 7, 'Company']);", html);
+        Assert.Contains("_ppas.push(['setUserId', 'admin']);", html);
     }
 
     [Fact]
@@ -88,6 +153,22 @@ public class JobTests : IDisposable
         Assert.Contains("newsletter", await Admin(site, "Dashboard/Sessions"));
         Assert.Contains("http://localhost:5080/about/", await Admin(site, "Analytics/Behavior"));
         Assert.Contains("newsletter", await Admin(site, "Analytics/Acquisition"));
+    }
+
+    [Fact]
+    public async Task GoalsPageShowsRecordedGoalUnderItsName()
+    {
+        await Hit("idgoal=signup");
+        Assert.Matches(@"<td>Newsletter signup</td>\s*<td>1</td>", await Admin(await SignedIn(), "Analytics/Goals"));
+    }
+
+    [Fact]
+    public async Task UnreachableServerGivesUnableToLoadMessages()
+    {
+        var site = Site(b => b.UseSetting("TalneTor:BaseUrl", "http://localhost:9/"));
+        await site.GetAsync("/login");
+        Assert.Contains("Unable to load analytics data at this time.", await Admin(site, "Dashboard"));
+        Assert.Contains("Unable to load visitors data at this time.", await Admin(site, "Analytics/Visitors"));
     }
 
     [Fact]
@@ -130,6 +211,15 @@ public class JobTests : IDisposable
         Assert.Contains("\"title\":\"About\"", await Admin(site, "LiveMap/GetPageChildren?contentId=1"));
         var users = await Send(site, HttpMethod.Post, "LiveMap/GetActiveUsers", new[] { new { contentId = 2, url = "/about/" } });
         Assert.Contains("\"totalActiveUsers\":1", await users.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task SimulatedLiveMapCountsEachPostedPage()
+    {
+        var site = await SignedIn(("TalneTor:UseSimulatedLiveMapData", "true"));
+        var users = await Send(site, HttpMethod.Post, "LiveMap/GetActiveUsers", new[] { new { contentId = 2, url = "/about/" }, new { contentId = 3, url = "/news/" } });
+        var pages = JsonDocument.Parse(await users.Content.ReadAsStringAsync()).RootElement.GetProperty("pageUsers");
+        Assert.Equal(["page_2", "page_3"], pages.EnumerateObject().Select(p => p.Name));
     }
 
     [Fact]
