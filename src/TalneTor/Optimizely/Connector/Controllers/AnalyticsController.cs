@@ -3,6 +3,7 @@
  * answers 404 unless both AdminUI.Enabled and AdminUI.Analytics are on, then renders its view with
  * the model that AnalyticsPageService computed.
  */
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 using EPiServer.Shell.Navigation;
@@ -11,6 +12,7 @@ using TalneTor.Optimizely.Connector.Services;
 
 namespace TalneTor.Optimizely.Connector.Controllers;
 
+[Authorize(Policy = TalneTorPolicies.Admin)]
 public class AnalyticsController(
     IAnalyticsPageService analyticsPageService,
     IOptions<TalneTorConnectorOptions> options)

@@ -21,6 +21,7 @@ namespace TalneTor.Optimizely.Connector.Controllers
     /// <summary>
     /// Controller for content analytics widget in edit mode
     /// </summary>
+    [Authorize(Policy = "talnetor:admin")]
     public class ContentAnalyticsWidgetController : Controller
     {
         private readonly IContentAnalyticsService _contentAnalyticsService;

@@ -4,7 +4,7 @@
  * user's date span, and save or delete site-to-website mappings. Every action first checks one
  * options-derived flag and answers 404 when it is off, so the area disappears rather than
  * erroring. Data work goes to injected services. The controller validates input, shapes responses
- * and turns exceptions into logged errors with fixed messages. Every JSON endpoint requires the
+ * and turns exceptions into logged errors with fixed messages. Every action requires the
  * admin policy, and the three write endpoints also need an antiforgery token.
  */
 using System.Runtime.CompilerServices;
@@ -20,6 +20,7 @@ using TalneTor.Optimizely.Connector.Configuration;
 
 namespace TalneTor.Optimizely.Connector.Controllers;
 
+[Authorize(Policy = "talnetor:admin")]
 public class DashboardController(
     IDashboardService dashboardService,
     ISiteMappingService siteMappingService,

@@ -27,6 +27,7 @@ using TalneTor.Optimizely.Connector.Services;
 
 namespace TalneTor.Optimizely.Connector.Controllers;
 
+[Authorize(Policy = TalneTorPolicies.Admin)]
 public class LiveMapController : Controller
 {
     private readonly IContentLoader _contentLoader;
