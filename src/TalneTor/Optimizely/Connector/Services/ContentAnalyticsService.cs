@@ -379,7 +379,7 @@ public class ContentAnalyticsService : IContentAnalyticsService
     }
 
     /// <summary>
-    /// Reads the first row of a grouped query as the page's KPIs. With no rows, it stores an
+    /// Reads the one row of an ungrouped query as the page's KPIs. With no rows, it stores an
     /// all-default PageKPIs, so after this call KPIs is never null. Errors are not caught here and
     /// reach GetContentAnalyticsAsync.
     /// </summary>
@@ -393,7 +393,6 @@ public class ContentAnalyticsService : IContentAnalyticsService
         var response = await _analyticsService.QueryAsync(builder =>
         {
             builder
-                .AddDimension("event_url")
                 .AddMetrics("visitors", "page_views", "unique_page_views", "bounce_rate", "exit_rate")
                 .Average("time_on_page", "avg_time_on_page")
                 .WhereContains("event_url", pageUrl)
@@ -402,8 +401,7 @@ public class ContentAnalyticsService : IContentAnalyticsService
 
         if (response?.Data != null && response.Data.Any())
         {
-            // The query is grouped by event_url, but only the first returned row is used. Any
-            // other matching URLs in later rows are ignored.
+            // The query has no dimension, so its one row totals every matching URL.
             var data = response.Data.First();
             viewModel.KPIs = new PageKPIs
             {
@@ -580,9 +578,8 @@ public class ContentAnalyticsService : IContentAnalyticsService
     }
 
     /// <summary>
-    /// Builds traffic sources from raw session rows instead of an aggregated query. The request
-    /// carries no page filter, so the figures come from the first 100 sessions in the relative date
-    /// range.
+    /// Builds traffic sources from raw session rows instead of an aggregated query. The figures
+    /// come from the first 100 sessions in the relative date range that visited the page.
     /// </summary>
     private async Task FetchTrafficSourcesAsync(ContentAnalyticsViewModel viewModel, string pageUrl, int dateSpanDays, CancellationToken ct)
     {
@@ -602,6 +599,7 @@ public class ContentAnalyticsService : IContentAnalyticsService
                 new SessionColumn { ColumnId = "source" },
                 new SessionColumn { ColumnId = "medium" }
             };
+            request.Filters = PageFilter(pageUrl);
 
             var sessionsResponse = await _sessionsService.FetchSessionsDataAsync(request);
 
@@ -1114,9 +1112,22 @@ public class ContentAnalyticsService : IContentAnalyticsService
     }
 
     /// <summary>
-    /// Returns sessions from the last 30 days, newest first, mapped through SessionDataMapper. The
-    /// result is an empty list when configuration is invalid, when the response has no sessions, or
-    /// when the request fails. Cancellation still throws.
+    /// Sessions with an event whose URL contains pageUrl, the same substring match as WhereContains.
+    /// </summary>
+    private static RawDataFilter PageFilter(string pageUrl) => new()
+    {
+        Operator = "and",
+        Conditions = new List<FilterCondition>
+        {
+            new FilterCondition { ColumnId = "event_url", Condition = new ConditionOperator { Operator = "contains", Value = pageUrl } }
+        }
+    };
+
+    /// <summary>
+    /// Returns sessions from the last 30 days, newest first, that visited contentUrl when it is
+    /// given, mapped through SessionDataMapper. The result is an empty list when configuration is
+    /// invalid, when the response has no sessions, or when the request fails. Cancellation still
+    /// throws.
     /// </summary>
     public async Task<List<SessionData>> GetSessionLogsAsync(string? contentUrl = null, int limit = 100, CancellationToken ct = default)
     {
@@ -1161,6 +1172,8 @@ public class ContentAnalyticsService : IContentAnalyticsService
             {
                 new OrderBy { ColumnId = "timestamp", Direction = "desc" }
             };
+            if (contentUrl != null)
+                request.Filters = PageFilter(contentUrl);
 
             var response = await _sessionsService.FetchSessionsDataAsync(request);
 

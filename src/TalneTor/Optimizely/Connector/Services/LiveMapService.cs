@@ -313,7 +313,7 @@ public class LiveMapService : ILiveMapService
     }
 
     /// <summary>
-    /// Returns the page_views metric of the first row only, from a query over the period set by
+    /// Returns the page_views metric of the one total row, from a query over the period set by
     /// SetLastDays(1), filtered to URLs containing pageUrl. Exceptions are not caught here and
     /// propagate to GetPageDetailsAsync.
     /// </summary>
@@ -324,7 +324,6 @@ public class LiveMapService : ILiveMapService
         var response = await _analyticsService.QueryAsync(builder =>
         {
             builder
-                .AddDimension("event_url")
                 .AddMetric("page_views")
                 .WhereContains("event_url", pageUrl)
                 .SetLastDays(1);
