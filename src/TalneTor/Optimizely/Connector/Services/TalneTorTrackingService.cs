@@ -323,8 +323,8 @@ public class TalneTorTrackingService(
         {
             // Optional arguments are left out entirely rather than passed as empty values. An
             // event with neither a name nor a value becomes a three-element push, and one with
-            // both becomes a five-element push.
-            var namePart = name != null ? $", '{Js(name)}'" : string.Empty;
+            // a value becomes a five-element push, with undefined for a missing name.
+            var namePart = name != null ? $", '{Js(name)}'" : value.HasValue ? ", undefined" : string.Empty;
             var valuePart = value.HasValue ? $", {value.Value}" : string.Empty;
             enqueued.AppendLine($"_ppas.push(['trackEvent', '{Js(category)}', '{Js(action)}'{namePart}{valuePart}]);");
         }
