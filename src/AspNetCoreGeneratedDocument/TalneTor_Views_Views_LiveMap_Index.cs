@@ -673,6 +673,11 @@ namespace AspNetCoreGeneratedDocument
                 }
             });
 
+            // Collapse expanded children first, so their hidden children are removed and counted
+            childNodeIds.forEach(childId => {
+                if (expandedNodes.has(childId)) collapseNode(nodeDataMap.get(childId));
+            });
+
             // Calculate total traffic from children
             let totalChildTraffic = 0;
             childNodeIds.forEach(childId => {
@@ -1021,10 +1026,10 @@ namespace AspNetCoreGeneratedDocument
 
             // Update visualization
             g.selectAll("".node circle.main-circle"")
-                .style(""fill"", d => getNodeColor(d.activeUsers));
+                .style(""fill"", d => getNodeColor(getEffectiveActiveUsers(d)));
 
             g.selectAll("".node .user-count"")
-                .text(d => d.activeUsers);
+                .text(d => getEffectiveActiveUsers(d));
 
             // Re-animate orbits with new counts
             animateOrbits();
