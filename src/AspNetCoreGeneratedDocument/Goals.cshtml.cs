@@ -545,7 +545,7 @@ WriteLiteral("', {\n                    method: 'POST', headers: { 'Content-Type
 
 #nullable restore
 #line 93 "/TalneTor.Views/Views/Analytics/Goals.cshtml"
-                                                                                                                                                                               Write(Translate.GetString("/talnetor/errors/faileddaterange"));
+                                                                                                                                                                               WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/faileddaterange")));
 
 #line default
 #line hidden
@@ -558,7 +558,7 @@ WriteLiteral("', 'error'); }\n            } catch (e) {\n                piwikUI
                             // Reached when fetch itself rejects, as on a network failure, rather
                             // than on an HTTP error status. The error's message is appended after
                             // the localized prefix.
-                            Write(Translate.GetString("/talnetor/errors/errordaterange"));
+                            WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/errordaterange")));
 
 #line default
 #line hidden

@@ -934,7 +934,7 @@ DefineSection("AdditionalScripts", async() => {
                     piwikUI.showToast('");
 #nullable restore
 #line (278,39)-(278,92) "src/TalneTor.Optimizely.Connector/TalneTor.Views/Views/Dashboard/Index.cshtml"
-                                 Write(Translate.GetString("/talnetor/errors/faileddaterange"));
+                                 WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/faileddaterange")));
 
 #line default
 #line hidden
@@ -949,7 +949,7 @@ DefineSection("AdditionalScripts", async() => {
                 piwikUI.showToast('");
 #nullable restore
 #line (281,35)-(281,84) "src/TalneTor.Optimizely.Connector/TalneTor.Views/Views/Dashboard/Index.cshtml"
-                              Write(Translate.GetString("/talnetor/errors/errordaterange"));
+                              WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/errordaterange")));
 
 #line default
 #line hidden

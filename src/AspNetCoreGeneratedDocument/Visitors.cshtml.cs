@@ -767,7 +767,7 @@ WriteLiteral("', {\n                    method: 'POST', headers: { 'Content-Type
 
 #nullable restore
 #line 121 "/TalneTor.Views/Views/Analytics/Visitors.cshtml"
-                                                                                                                                                                               Write(Translate.GetString("/talnetor/errors/faileddaterange"));
+                                                                                                                                                                               WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/faileddaterange")));
 
 #line default
 #line hidden
@@ -779,7 +779,7 @@ WriteLiteral("', 'error'); }\n            } catch (e) {\n                piwikUI
 #line 124 "/TalneTor.Views/Views/Analytics/Visitors.cshtml"
                             // Runs only when the fetch promise rejects, such as on a network
                             // error, and shows the localized prefix followed by the error message.
-                            Write(Translate.GetString("/talnetor/errors/errordaterange"));
+                            WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Translate.GetString("/talnetor/errors/errordaterange")));
 
 #line default
 #line hidden

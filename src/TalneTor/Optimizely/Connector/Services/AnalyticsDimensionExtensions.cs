@@ -1,9 +1,9 @@
 /*
  * Reads dimension values from an analytics report row held as a string-keyed dictionary. Its
  * values may be plain objects or JsonElements. Display readers take the last element of a JSON
- * array and key readers take the first. Missing keys, nulls and JSON nulls give a fallback: "(not
- * set)" for display and an empty string for keys. The "first" variants read whichever key the
- * dictionary enumerates first.
+ * array and key readers take the first. Missing keys, nulls, JSON nulls and empty arrays give a
+ * fallback: "(not set)" for display and an empty string for keys. The "first" variants read
+ * whichever key the dictionary enumerates first.
  */
 using System;
 using System.Linq;
@@ -70,8 +70,7 @@ internal static class AnalyticsDimensionExtensions
 
         if (value is JsonElement element)
         {
-            // An empty array skips this branch, and its text "[]" is returned instead of the
-            // fallback.
+            // An empty array skips this branch and gives the fallback.
             if (element.ValueKind == JsonValueKind.Array && element.GetArrayLength() > 0)
             {
                 return ElementToString(element[element.GetArrayLength() - 1]) ?? fallback;
@@ -105,14 +104,15 @@ internal static class AnalyticsDimensionExtensions
     }
 
     /// <summary>
-    /// Strings are unquoted and null or undefined become null so callers can use the fallback;
-    /// numbers and other kinds give their JSON text, e.g. 42 gives "42".
+    /// Strings are unquoted and null, undefined or an empty array become null so callers can use
+    /// the fallback; numbers and other kinds give their JSON text, e.g. 42 gives "42".
     /// </summary>
     private static string? ElementToString(JsonElement element) => element.ValueKind switch
     {
         JsonValueKind.String    => element.GetString(),
         JsonValueKind.Undefined => null,
         JsonValueKind.Null      => null,
+        JsonValueKind.Array when element.GetArrayLength() == 0 => null,
         _                       => element.ToString()
     };
 }
