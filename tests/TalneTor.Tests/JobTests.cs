@@ -1,10 +1,12 @@
 using Xunit;
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
@@ -28,10 +30,10 @@ public class JobTests : IDisposable
     private static HttpClient Site(Action<IWebHostBuilder> configure) =>
         new WebApplicationFactory<PageController>().WithWebHostBuilder(configure).CreateClient();
 
-    private async Task Hit(string query)
+    private async Task Hit(string query, string page = "about/%3Futm_source%3Dnewsletter", string visitor = "v1")
     {
         var cdt = DateTimeOffset.UtcNow.AddMinutes(-10).ToUnixTimeSeconds();
-        var response = await _server.CreateClient().GetAsync($"/ppms.php?idsite={SiteId}&_id=v1&cdt={cdt}&url=http://localhost:5080/about/%3Futm_source%3Dnewsletter&action_name=About&{query}");
+        var response = await _server.CreateClient().GetAsync($"/ppms.php?idsite={SiteId}&_id={visitor}&cdt={cdt}&url=http://localhost:5080/{page}&action_name=About&{query}");
         response.EnsureSuccessStatusCode();
     }
 
@@ -72,34 +74,41 @@ public class JobTests : IDisposable
         Assert.Contains("g.src=u+'ppas.js'", await Site(("TalneTor:ContainerId", "")).GetStringAsync("/about/"));
     }
 
-    /// <summary>Plays the site code that calls the tracking service before the page renders.</summary>
-    private sealed class SiteCode : IStartupFilter
+    /// <summary>Plays the site code that runs on each request before the page renders.</summary>
+    private sealed class SiteCode(Action<HttpContext> code) : IStartupFilter
     {
         public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
         {
             app.Use((context, nextMiddleware) =>
             {
-                var tracking = context.RequestServices.GetRequiredService<ITalneTorTrackingService>();
-                tracking.TrackEvent("Video", "Play", "Intro", 3);
-                tracking.TrackEvent("Video", "Pause");
-                tracking.TrackGoal(7, 25);
-                tracking.TrackGoal("signup");
-                tracking.TrackGoal(" ");
-                tracking.SetCustomDimension(3, "Fixed");
-                tracking.SetCustomDimension(4, () => "Factory");
-                tracking.SetCustomDimension(5, (_, content) => content?.Name);
-                tracking.SetCustomVariable(1, "Plan", "Pro", "visit");
-                tracking.AddAudience("Members");
+                code(context);
                 return nextMiddleware();
             });
             next(app);
         };
     }
 
+    private static HttpClient SiteRunning(Action<HttpContext> code) =>
+        Site(b => b.ConfigureServices(s => s.AddTransient<IStartupFilter>(_ => new SiteCode(code))));
+
     [Fact]
     public async Task TrackingCallsReachThePageScriptInOrder()
     {
-        var html = await Site(b => b.ConfigureServices(s => s.AddTransient<IStartupFilter, SiteCode>())).GetStringAsync("/about/");
+        var html = await SiteRunning(context =>
+        {
+            var tracking = context.RequestServices.GetRequiredService<ITalneTorTrackingService>();
+            tracking.TrackEvent("Video", "Play", "Intro", 3);
+            tracking.TrackEvent("Video", "Pause");
+            tracking.TrackEvent("Video", "Seek", value: 9);
+            tracking.TrackGoal(7, 25);
+            tracking.TrackGoal("signup");
+            tracking.TrackGoal(" ");
+            tracking.SetCustomDimension(3, "Fixed");
+            tracking.SetCustomDimension(4, () => "Factory");
+            tracking.SetCustomDimension(5, (_, content) => content?.Name);
+            tracking.SetCustomVariable(1, "Plan", "Pro", "visit");
+            tracking.AddAudience("Members");
+        }).GetStringAsync("/about/");
 
         Assert.Contains(string.Join("\n",
             "_ppas.push(['setCustomDimensionValue', 3, 'Fixed']);",
@@ -109,6 +118,7 @@ public class JobTests : IDisposable
             "_ppas.push(['setCustomVariable', 1, 'Plan', 'Pro', 'visit']);",
             "_ppas.push(['trackEvent', 'Video', 'Play', 'Intro', 3]);",
             "_ppas.push(['trackEvent', 'Video', 'Pause']);",
+            "_ppas.push(['trackEvent', 'Video', 'Seek', undefined, 9]);",
             "_ppas.push(['trackGoal', 7, 25]);",
             "_ppas.push(['trackGoal', 'signup']);",
             "_ppas.push(['trackEvent', 'Visitor Groups', 'Members']);",
@@ -139,6 +149,13 @@ public class JobTests : IDisposable
         var response = await site.GetAsync("/EPiServer/TalneTor/Dashboard");
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await site.GetAsync("/missing/")).StatusCode);
+
+        var editor = SiteRunning(context => context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "editor")], "Test")));
+        foreach (var path in new[] { "Dashboard/Sessions", "ContentAnalyticsWidget?id=2" })
+        {
+            var denied = await editor.GetAsync("/EPiServer/TalneTor/" + path);
+            Assert.Equal("/Account/AccessDenied", denied.RequestMessage!.RequestUri!.AbsolutePath);
+        }
     }
 
     [Fact]
@@ -225,9 +242,16 @@ public class JobTests : IDisposable
     [Fact]
     public async Task WidgetShowsContentAnalyticsAndItsPageGoalReachesThePage()
     {
-        await Hit("");
+        await Hit("e_c=Visitor%20Groups&e_a=Newsletter%20readers");
+        await Hit("", "news/", "v2");
+        await Hit("", "news/launch/", "v3");
         var site = await SignedIn();
         Assert.Contains("<td>1</td>", await Admin(site, "ContentAnalyticsWidget?id=2"));
+        var news = await Admin(site, "ContentAnalyticsWidget?id=3");
+        Assert.Contains("<tr> <td>2</td>  <td>2</td>", news);
+        Assert.DoesNotContain("<td>newsletter</td>", news);
+        var byEvents = await Admin(await SignedIn(("TalneTor:AudienceDimensionId", "")), "ContentAnalyticsWidget?id=2");
+        Assert.Matches(@"<tr> <td>Newsletter readers</td>\s*<td>1</td>\s*<td>1</td>", byEvents);
         Assert.Contains("Newsletter signup", await Admin(site, "ContentAnalyticsWidget/GetGoals"));
         (await Send(site, HttpMethod.Post, "ContentAnalyticsWidget/SavePageGoal", new { contentId = 2, goalId = "signup", goalName = "Newsletter signup" })).EnsureSuccessStatusCode();
         Assert.Contains("_ppas.push(['trackGoal', 'signup']);", await site.GetStringAsync("/about/"));
