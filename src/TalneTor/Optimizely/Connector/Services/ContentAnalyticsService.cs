@@ -981,18 +981,7 @@ public class ContentAnalyticsService : IContentAnalyticsService
             };
             // Uses the raw-data filter form, a single "contains" condition on event_url, which
             // gives the same substring match as WhereContains in the aggregated queries.
-            request.Filters = new RawDataFilter
-            {
-                Operator = "and",
-                Conditions = new List<FilterCondition>
-                {
-                    new FilterCondition
-                    {
-                        ColumnId = "event_url",
-                        Condition = new ConditionOperator { Operator = "contains", Value = pageUrl }
-                    }
-                }
-            };
+            request.Filters = PageFilter(pageUrl);
             request.OrderBy = new List<TalneTor.Analytics.Models.Events.EventOrderBy>
             {
                 new TalneTor.Analytics.Models.Events.EventOrderBy { ColumnId = "timestamp", Direction = "desc" }
@@ -1112,7 +1101,8 @@ public class ContentAnalyticsService : IContentAnalyticsService
     }
 
     /// <summary>
-    /// Sessions with an event whose URL contains pageUrl, the same substring match as WhereContains.
+    /// Raw sessions or events with an event URL that contains pageUrl, the same substring match as
+    /// WhereContains.
     /// </summary>
     private static RawDataFilter PageFilter(string pageUrl) => new()
     {
