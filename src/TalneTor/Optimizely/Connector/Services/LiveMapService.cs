@@ -118,20 +118,20 @@ public class LiveMapService : ILiveMapService
                     // The visitor ID prefers the typed VisitorId property and falls back to the
                     // visitor_id data column.
                     var eventUrl = ev.Data.GetValueOrDefault("event_url")?.ToString() ?? string.Empty;
-                    var vid = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
+                    var visitorId = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
 
                     // Events missing either a URL or a visitor ID cannot be attributed to a page
                     // or counted as a unique visitor, so they are dropped.
-                    if (string.IsNullOrEmpty(eventUrl) || string.IsNullOrEmpty(vid)) continue;
+                    if (string.IsNullOrEmpty(eventUrl) || string.IsNullOrEmpty(visitorId)) continue;
 
                     int? contentId = null;
-                    var normU = NormalizeUrl(eventUrl);
-                    if (pageIndex.TryGetValue(normU, out var cId))
-                        contentId = cId;
+                    var normalizedUrl = NormalizeUrl(eventUrl);
+                    if (pageIndex.TryGetValue(normalizedUrl, out var urlContentId))
+                        contentId = urlContentId;
                     else
                     {
                         var eventPath = GetPathFromUrl(eventUrl);
-                        if (pageIndex.TryGetValue(eventPath, out var pid)) contentId = pid;
+                        if (pageIndex.TryGetValue(eventPath, out var pathContentId)) contentId = pathContentId;
                     }
 
                     if (contentId.HasValue)
@@ -139,12 +139,12 @@ public class LiveMapService : ILiveMapService
                         // One case-insensitive set per content ID means a visitor with many events
                         // on a page counts once there, while a visitor seen on two pages counts on
                         // both.
-                        if (!pageVisitors.TryGetValue(contentId.Value, out var hs))
+                        if (!pageVisitors.TryGetValue(contentId.Value, out var visitorIds))
                         {
-                            hs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                            pageVisitors[contentId.Value] = hs;
+                            visitorIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                            pageVisitors[contentId.Value] = visitorIds;
                         }
-                        hs.Add(vid);
+                        visitorIds.Add(visitorId);
                     }
                 }
 
@@ -400,14 +400,14 @@ public class LiveMapService : ILiveMapService
                 var seenVisitors = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var ev in response.Events)
                 {
-                    var vid = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
-                    if (!string.IsNullOrEmpty(vid))
+                    var visitorId = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
+                    if (!string.IsNullOrEmpty(visitorId))
                     {
-                        allVisitors.Add(vid);
+                        allVisitors.Add(visitorId);
                     }
 
                     // Cap the list while still counting unique visitors across all events
-                    if (visitors.Count >= 8 || string.IsNullOrEmpty(vid) || !seenVisitors.Add(vid)) continue;
+                    if (visitors.Count >= 8 || string.IsNullOrEmpty(visitorId) || !seenVisitors.Add(visitorId)) continue;
 
                     var city = ev.Data.GetValueOrDefault("location_city_name")?.ToString() ?? "";
                     var country = ev.Data.GetValueOrDefault("location_country_name")?.ToString() ?? "";
@@ -494,10 +494,10 @@ public class LiveMapService : ILiveMapService
                 var seenVisitors = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var ev in response.Events)
                 {
-                    var vid = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
+                    var visitorId = ev.VisitorId ?? ev.Data.GetValueOrDefault("visitor_id")?.ToString() ?? string.Empty;
                     // Events without an ID, or from a visitor already listed, are skipped so each
                     // visitor appears once.
-                    if (string.IsNullOrEmpty(vid) || !seenVisitors.Add(vid)) continue;
+                    if (string.IsNullOrEmpty(visitorId) || !seenVisitors.Add(visitorId)) continue;
 
                     var city = ev.Data.GetValueOrDefault("location_city_name")?.ToString() ?? "";
                     var country = ev.Data.GetValueOrDefault("location_country_name")?.ToString() ?? "";

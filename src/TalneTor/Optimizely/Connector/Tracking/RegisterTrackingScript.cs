@@ -19,17 +19,17 @@ namespace TalneTor.Optimizely.Connector.Tracking;
 public class RegisterTrackingScript : IClientResourceRegistrator
 {
     private readonly TalneTorConnectorOptions _options;
-    private readonly IHttpContextAccessor _context;
+    private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly ITrackingCodeService _trackingCodeService;
     private readonly IContextModeResolver _contextModeResolver;
 
     public RegisterTrackingScript(
         IOptions<TalneTorConnectorOptions> options,
-        IHttpContextAccessor contextAccessor,
+        IHttpContextAccessor httpContextAccessor,
         IContextModeResolver contextModeResolver,
         ITrackingCodeService? trackingCodeService = null)
     {
-        _context = contextAccessor;
+        _httpContextAccessor = httpContextAccessor;
         _options = options.Value;
         _trackingCodeService = trackingCodeService!;
         _contextModeResolver = contextModeResolver;
@@ -58,7 +58,7 @@ public class RegisterTrackingScript : IClientResourceRegistrator
 
     private bool IsInternalRequest()
     {
-        var httpContext = _context.HttpContext;
+        var httpContext = _httpContextAccessor.HttpContext;
         // With no HTTP context the request counts as public, and even the mode check is skipped.
         if (httpContext == null)
         {
