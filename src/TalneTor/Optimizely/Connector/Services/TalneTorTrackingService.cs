@@ -24,6 +24,7 @@ using EPiServer.DataAbstraction;
 using EPiServer.Web;
 using EPiServer.Web.Routing;
 using TalneTor.Optimizely.Connector.Configuration;
+using TalneTor.Optimizely.Connector.Tracking;
 
 namespace TalneTor.Optimizely.Connector.Services;
 
@@ -127,12 +128,12 @@ public class TalneTorTrackingService(
         var context = _httpContextAccessor.HttpContext;
         if (context != null)
         {
-            if (!context.Items.ContainsKey("TrackedAudiences"))
+            if (!context.Items.ContainsKey(AudienceTracker.AudienceTrackerKey))
             {
-                context.Items["TrackedAudiences"] = new List<string>();
+                context.Items[AudienceTracker.AudienceTrackerKey] = new List<string>();
             }
 
-            var audiences = (List<string>)context.Items["TrackedAudiences"]!;
+            var audiences = (List<string>)context.Items[AudienceTracker.AudienceTrackerKey]!;
             // Duplicates are ignored (case-sensitive), so each audience appears at most once in
             // the events and in the CSV dimension.
             if (!audiences.Contains(audienceName))
@@ -372,9 +373,9 @@ public class TalneTorTrackingService(
         // collected by AddAudience is ignored.
         if (http is not null && (_options.TrackAudiencesAsEvents || _options.AudienceDimensionId != null))
         {
-            if (http.Items.ContainsKey("TrackedAudiences"))
+            if (http.Items.ContainsKey(AudienceTracker.AudienceTrackerKey))
             {
-                var audiences = http.Items["TrackedAudiences"] as List<string>;
+                var audiences = http.Items[AudienceTracker.AudienceTrackerKey] as List<string>;
                 if (audiences != null && audiences.Count > 0)
                 {
                     if (_options.TrackAudiencesAsEvents)
