@@ -373,8 +373,7 @@ public class LiveMapController : Controller
                         // Because a relative result starts with a slash, it replaces any path in
                         // SiteUrl rather than appending to it, so /about always lands at the site
                         // root. With no current site, the relative path is returned unchanged.
-                        var siteUrl = new Uri(site.SiteUrl, urlResult);
-                        return siteUrl.ToString();
+                        return new Uri(site.SiteUrl, urlResult).ToString();
                     }
                 }
 

@@ -49,9 +49,9 @@ internal static class AnalyticsMetricExtensions
                 case float f:
                     return (decimal)f;
                 case int i:
-                    return (decimal)i;
+                    return i;
                 case long l:
-                    return (decimal)l;
+                    return l;
                 // NumberStyles.Any accepts thousands separators and exponents, e.g. "1,234.5"
                 // gives 1234.5.
                 case string s when decimal.TryParse(s, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var parsed):

@@ -1044,13 +1044,11 @@ public class ContentAnalyticsService : IContentAnalyticsService
             {
                 ct.ThrowIfCancellationRequested();
 
-                // The query lambda captures this local copy of the ID. The same value appears in
-                // the query and in the breakdown below.
-                var id = dimensionId;
+                // The same dimension ID appears in the query and in the breakdown below.
                 var response = await _analyticsService.QueryAsync(builder =>
                 {
                     builder
-                        .AddDimension($"custom_dimension_{id}")
+                        .AddDimension($"custom_dimension_{dimensionId}")
                         .AddMetric("visitors")
                         .AddMetric("page_views")
                         .WhereContains("event_url", pageUrl)
@@ -1063,8 +1061,8 @@ public class ContentAnalyticsService : IContentAnalyticsService
                 // reuses this label when it merges breakdowns.
                 var breakdown = new DimensionBreakdown
                 {
-                    DimensionId = id,
-                    DimensionLabel = $"Dimension {id}"
+                    DimensionId = dimensionId,
+                    DimensionLabel = $"Dimension {dimensionId}"
                 };
 
                 if (response?.Data != null)

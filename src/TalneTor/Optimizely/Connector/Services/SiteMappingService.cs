@@ -182,7 +182,7 @@ namespace TalneTor.Optimizely.Connector.Services
                 var sites = await _applicationRepository.ListAsync().ConfigureAwait(false);
                 // Keys are derived from app.Name exactly as in TrackingCodeService. Renaming an
                 // application changes its key and leaves its old mapping unmatched.
-                var siteList = sites
+                return sites
                     .Select(app =>
                     {
                         // Application.Name is a string that uniquely identifies the site
@@ -203,8 +203,6 @@ namespace TalneTor.Optimizely.Connector.Services
                         };
                     })
                     .ToList();
-
-                return siteList;
             }
             catch (Exception ex)
             {

@@ -198,7 +198,7 @@ public class TalneTorTrackingService(
             {
                 // The content may be null here when no page was resolved; the factory has to
                 // handle that itself.
-                var factoryValue = kvp.Value?.Invoke(httpContext, _currentContent!);
+                var factoryValue = kvp.Value?.Invoke(httpContext, _currentContent);
                 if (!string.IsNullOrWhiteSpace(factoryValue))
                 {
                     resolvedDimensions[kvp.Key] = factoryValue;
@@ -368,14 +368,13 @@ public class TalneTorTrackingService(
             }
         }
 
-        var http = _httpContextAccessor.HttpContext;
         // Audiences are read only when at least one output form is configured; otherwise the list
         // collected by AddAudience is ignored.
-        if (http is not null && (_options.TrackAudiencesAsEvents || _options.AudienceDimensionId != null))
+        if (httpContext is not null && (_options.TrackAudiencesAsEvents || _options.AudienceDimensionId != null))
         {
-            if (http.Items.ContainsKey(AudienceTracker.AudienceTrackerKey))
+            if (httpContext.Items.ContainsKey(AudienceTracker.AudienceTrackerKey))
             {
-                var audiences = http.Items[AudienceTracker.AudienceTrackerKey] as List<string>;
+                var audiences = httpContext.Items[AudienceTracker.AudienceTrackerKey] as List<string>;
                 if (audiences != null && audiences.Count > 0)
                 {
                     if (_options.TrackAudiencesAsEvents)
