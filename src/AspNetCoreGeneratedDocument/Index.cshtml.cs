@@ -31,7 +31,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.Extensions.Options;
     using TalneTor.Optimizely.Connector.Models;
-    using TalneTor.Optimizely.Connector.viewmodels;
     using System;
     using System.Linq;
     using System.Linq.Expressions;

@@ -28,9 +28,3 @@ namespace TalneTor.Optimizely.Connector.Models
         public string Description { get; set; } = string.Empty;
     }
 }
-
-namespace TalneTor.Optimizely.Connector.viewmodels
-{
-    /// <summary>Holds the namespace that the compiled dashboard view imports; it has no members.</summary>
-    internal static class NamespaceMarker { }
-}

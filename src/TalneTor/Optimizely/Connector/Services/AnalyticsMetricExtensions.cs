@@ -27,7 +27,7 @@ internal static class AnalyticsMetricExtensions
                 return l > int.MaxValue ? int.MaxValue : l < int.MinValue ? int.MinValue : (int)l;
             // Invariant integer parsing, so "12.5" or a JsonElement value falls to the default and
             // gives 0.
-            case string s when int.TryParse(s, System.Globalization.NumberStyles.Integer, CultureInfo.InvariantCulture, out var parsed):
+            case string s when int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var parsed):
                 return parsed;
             default:
                 return 0;
@@ -54,7 +54,7 @@ internal static class AnalyticsMetricExtensions
                     return l;
                 // NumberStyles.Any accepts thousands separators and exponents, e.g. "1,234.5"
                 // gives 1234.5.
-                case string s when decimal.TryParse(s, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var parsed):
+                case string s when decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var parsed):
                     return parsed;
             }
         }

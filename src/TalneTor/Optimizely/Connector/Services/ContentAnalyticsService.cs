@@ -13,6 +13,7 @@ using Microsoft.Extensions.Options;
 using TalneTor.Analytics;
 using TalneTor.Analytics.Builders;
 using TalneTor.Analytics.Models;
+using TalneTor.Analytics.Models.Events;
 using TalneTor.Analytics.Models.Goals;
 using TalneTor.Analytics.Models.Sessions;
 using TalneTor.Analytics.Services;
@@ -971,20 +972,20 @@ public class ContentAnalyticsService : IContentAnalyticsService
             request.RelativeDate = Constants.GetRelativeDateFormat(30);
             request.Limit = Math.Min(Math.Max(limit, 1), 50);
             request.Offset = 0;
-            request.Columns = new List<TalneTor.Analytics.Models.Events.EventColumn>
+            request.Columns = new List<EventColumn>
             {
-                new TalneTor.Analytics.Models.Events.EventColumn { ColumnId = "event_type" },
-                new TalneTor.Analytics.Models.Events.EventColumn { ColumnId = "event_url" },
-                new TalneTor.Analytics.Models.Events.EventColumn { ColumnId = "custom_event_category" },
-                new TalneTor.Analytics.Models.Events.EventColumn { ColumnId = "custom_event_action" },
-                new TalneTor.Analytics.Models.Events.EventColumn { ColumnId = "custom_event_name" }
+                new EventColumn { ColumnId = "event_type" },
+                new EventColumn { ColumnId = "event_url" },
+                new EventColumn { ColumnId = "custom_event_category" },
+                new EventColumn { ColumnId = "custom_event_action" },
+                new EventColumn { ColumnId = "custom_event_name" }
             };
             // Uses the raw-data filter form, a single "contains" condition on event_url, which
             // gives the same substring match as WhereContains in the aggregated queries.
             request.Filters = PageFilter(pageUrl);
-            request.OrderBy = new List<TalneTor.Analytics.Models.Events.EventOrderBy>
+            request.OrderBy = new List<EventOrderBy>
             {
-                new TalneTor.Analytics.Models.Events.EventOrderBy { ColumnId = "timestamp", Direction = "desc" }
+                new EventOrderBy { ColumnId = "timestamp", Direction = "desc" }
             };
 
             // This is the one call in the class that passes the cancellation token on to a
