@@ -263,7 +263,6 @@ namespace TalneTor.Optimizely.Connector.Controllers
         /// Returns list of all TalneTor goals for the configured website
         /// </summary>
         [HttpGet]
-        [Authorize(Policy = TalneTorPolicies.Admin)]
         public async Task<IActionResult> GetGoals()
         {
             if (!ContentWidgetUiEnabled)
@@ -296,7 +295,6 @@ namespace TalneTor.Optimizely.Connector.Controllers
         /// Returns the currently mapped goal for a content item
         /// </summary>
         [HttpGet]
-        [Authorize(Policy = TalneTorPolicies.Admin)]
         public async Task<IActionResult> GetPageGoal(int contentId)
         {
             if (!ContentWidgetUiEnabled)
@@ -328,7 +326,6 @@ namespace TalneTor.Optimizely.Connector.Controllers
         /// Saves or updates a page goal mapping
         /// </summary>
         [HttpPost]
-        [Authorize(Policy = TalneTorPolicies.Admin)]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> SavePageGoal([FromBody] SavePageGoalRequest request)
         {
@@ -360,7 +357,6 @@ namespace TalneTor.Optimizely.Connector.Controllers
         /// Deletes a page goal mapping
         /// </summary>
         [HttpDelete]
-        [Authorize(Policy = TalneTorPolicies.Admin)]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeletePageGoal(int contentId)
         {
@@ -388,7 +384,6 @@ namespace TalneTor.Optimizely.Connector.Controllers
         /// Updates the date span preference for the current user
         /// </summary>
         [HttpPost]
-        [Authorize(Policy = TalneTorPolicies.Admin)]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> UpdateDateSpan([FromBody] UpdateDateSpanRequest request)
         {

@@ -125,7 +125,6 @@ public class DashboardController(
     /// Update user's date span preference
     /// </summary>
     [HttpPost]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> UpdateDateSpan([FromBody] UpdateDateSpanRequest request)
     {
@@ -164,7 +163,6 @@ public class DashboardController(
     /// Get all sites with their Piwik mappings (for settings page)
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public async Task<IActionResult> GetSitesWithMappings()
     {
         if (!DashboardUiEnabled) return NotFound();
@@ -185,7 +183,6 @@ public class DashboardController(
     /// Save or update a site mapping
     /// </summary>
     [HttpPost]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> SaveMapping([FromBody] SitePiwikMapping mapping)
     {
@@ -234,7 +231,6 @@ public class DashboardController(
     /// Delete a site mapping
     /// </summary>
     [HttpDelete]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> DeleteMapping(Guid siteId)
     {
@@ -262,7 +258,6 @@ public class DashboardController(
     /// Get session logs from API
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public async Task<IActionResult> GetSessionLogs([FromQuery] int limit = 100)
     {
         if (!DashboardUiEnabled) return NotFound();
@@ -284,7 +279,6 @@ public class DashboardController(
     /// Get real-time events from API
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public async Task<IActionResult> GetRealTimeEvents([FromQuery] int minutesBack = 30, [FromQuery] int limit = 100)
     {
         if (!DashboardUiEnabled) return NotFound();
@@ -306,7 +300,6 @@ public class DashboardController(
     /// Get list of Piwik apps (used for site mapping)
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public async Task<IActionResult> GetPiwikApps()
     {
         if (!DashboardUiEnabled) return NotFound();

@@ -99,7 +99,6 @@ public class LiveMapController : Controller
     /// Returns the page hierarchy for the tree view
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public IActionResult GetPages()
     {
         if (!LiveMapUiEnabled)
@@ -133,7 +132,6 @@ public class LiveMapController : Controller
     /// Returns children pages for a specific parent (for lazy loading)
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public IActionResult GetPageChildren(int contentId)
     {
         if (!LiveMapUiEnabled)
@@ -170,7 +168,6 @@ public class LiveMapController : Controller
     /// Returns current live visitor counts for all pages
     /// </summary>
     [HttpPost]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> GetActiveUsers([FromBody] List<PageUrlMapping>? pageMappings)
     {
@@ -220,7 +217,6 @@ public class LiveMapController : Controller
     /// Returns details for a specific page
     /// </summary>
     [HttpGet]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     public async Task<IActionResult> GetPageDetails(int contentId)
     {
         if (!LiveMapUiEnabled)
@@ -278,7 +274,6 @@ public class LiveMapController : Controller
     /// Returns visitor funnels flowing from parent pages to child pages
     /// </summary>
     [HttpPost]
-    [Authorize(Policy = TalneTorPolicies.Admin)]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> GetFunnels([FromBody] List<PageUrlMapping>? pageMappings)
     {
