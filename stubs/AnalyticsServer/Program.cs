@@ -87,9 +87,7 @@ app.MapGet("/ppms.php", (HttpRequest request, HitStore store) =>
         EventCategory = q["e_c"],
         EventAction = q["e_a"],
         EventName = q["e_n"],
-        EventValue = q["e_v"],
         GoalId = q["idgoal"],
-        Revenue = q["revenue"],
         Dimensions = q.Where(p => Regex.IsMatch(p.Key, @"^dimension\d+$")).ToDictionary(p => int.Parse(p.Key[9..]), p => p.Value.ToString()),
         Visit = new()
         {
